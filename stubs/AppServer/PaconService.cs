@@ -166,13 +166,13 @@ namespace AppServer
         {
             Logged();
             pStError = "";
-            pDataOUT = pDataIN;
             if (string.IsNullOrEmpty(pDataIN[0] as string))
             {
                 pStError = "El texto SQL es obligatorio";
                 pDataOUT = new object[0];
                 return 1;
             }
+            pDataOUT = pDataIN;
             return 0;
         }
     }
