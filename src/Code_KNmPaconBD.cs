@@ -81,12 +81,13 @@ namespace KNmPaconBD
         /// <summary>
         /// Rebuilds the channel from the stored endpoint values and replays the last login data, so
         /// it only works after Set_Appserver and ProgramLogin have both run once. A login result of
-        /// 1 becomes a COMException carrying the server's error text.
+        /// 1, or a login that failed on the channel (0 with the number 0 as its data), becomes a
+        /// COMException carrying the error text.
         /// </summary>
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
             {
                 throw new COMException(g_Txterror);
             }
@@ -96,8 +97,8 @@ namespace KNmPaconBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
-            // Each call replaces the channel without closing the previous one. The old session
-            // stays as it was.
+            // Each call aborts the previous channel, and with it its session, before it replaces it.
+            if (com != null) ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IKNmPaconWCF>(valueA, valueB).Channel;
 
         }
@@ -120,19 +121,16 @@ namespace KNmPaconBD
             }
             catch (CommunicationException cex)
             {
-                // On a communication failure the channel is rebuilt, the login replayed and the
-                // update sent once more. A second failure is not caught here and reaches the COM
-                // caller unwrapped. The update can be applied twice if the first attempt reached
-                // the server.
+                // On a communication failure the channel is rebuilt and the login replayed, but the
+                // update is not sent again: the server may already have applied it. A failure of
+                // the reconnect is not caught here and reaches the COM caller unwrapped.
                 InicializaServer();
-                var applyUpdatesNull = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return applyUpdatesNull == null ? System.DBNull.Value : applyUpdatesNull;
+                throw new COMException(cex.GetType().FullName + Message);
             }
             catch (TimeoutException tex)
             {
                 InicializaServer();
-                var applyUpdatesNull = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return applyUpdatesNull == null ? System.DBNull.Value : applyUpdatesNull;
+                throw new COMException(tex.GetType().FullName + Message);
             }
             catch (Exception ex)
             {
@@ -221,8 +219,9 @@ namespace KNmPaconBD
             }
             catch (CommunicationException cex)
             {
-                // Only AS_GetRecords, AS_ApplyUpdates and EjecutarSQL also retry after a timeout.
-                // Here a timeout goes straight back to the caller as the inactivity message.
+                // Only AS_GetRecords also retries after a timeout (AS_ApplyUpdates and EjecutarSQL
+                // reconnect without sending again). Here a timeout goes straight back to the caller
+                // as the inactivity message.
                 InicializaServer();
                 return com.AS_DataRequest(ProviderName, objArray);
             }
@@ -599,25 +598,15 @@ namespace KNmPaconBD
             }
             catch (CommunicationException cex)
             {
-                // EjecutarSQL re-runs the statement after reconnecting. Whatever part of it the
-                // server had already executed may run twice.
+                // EjecutarSQL reconnects but does not send the statement again: the server may
+                // already have executed it, so the caller is told and decides.
                 InicializaServer();
-                var dataIN = (object[])pDataIN;
-                object[] dataOUT;
-                var rValue = com.EjecutarSQL(dataIN, out dataOUT, out pStError);
-
-                pDataOUT = dataOUT;
-                return rValue;
+                throw new COMException(cex.GetType().FullName + "  " + Message);
             }
             catch (TimeoutException tex)
             {
                 InicializaServer();
-                var dataIN = (object[])pDataIN;
-                object[] dataOUT;
-                var rValue = com.EjecutarSQL(dataIN, out dataOUT, out pStError);
-
-                pDataOUT = dataOUT;
-                return rValue;
+                throw new COMException(tex.GetType().FullName + "  " + Message);
             }
             catch (Exception ex)
             {

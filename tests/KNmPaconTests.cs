@@ -166,16 +166,21 @@ public class KNmPaconTests : IDisposable
         Assert.Equal(new object[] { "SELECT 1" }, dataOut);
     }
 
+    /// <summary>A read is sent again; an update or a statement is not, as it may have run.</summary>
     [Fact]
-    public void Reconnect_ReplaysTheLoginAndRetries()
+    public void Reconnect_ReplaysTheLoginAndRetriesOnlyReads()
     {
         var pacon = LoggedIn();
         object prms = DBNull.Value;
         CloseHost(true);
         pacon.AS_GetRecords("otra", -1, out count, 0, "", ref prms, ref owner);
         CloseHost(true);
-        Assert.Equal(DBNull.Value, pacon.AS_ApplyUpdates("otra", Packet("x"), 0, out count, ref owner));
+        var ex = Assert.Throws<COMException>(() => pacon.AS_ApplyUpdates("otra", Packet("x"), 0, out count, ref owner));
+        Assert.EndsWith(Inactividad, ex.Message);
+        Assert.Equal(0, pacon.AS_GetParams("otra", ref owner));
         CloseHost(true);
+        ex = Assert.Throws<COMException>(() => pacon.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
+        Assert.EndsWith(Inactividad, ex.Message);
         Assert.Equal(0, pacon.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
     }
 
