@@ -172,14 +172,14 @@ namespace KNmPaconBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException cex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 obj = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
                 Params = "";
                 return obj;
             }
-            catch (TimeoutException tex)
+            catch (TimeoutException)
             {
                 InicializaServer();
                 obj = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref objArray, ref OwnerData);
@@ -217,7 +217,7 @@ namespace KNmPaconBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException cex)
+            catch (CommunicationException)
             {
                 // Only AS_GetRecords also retries after a timeout (AS_ApplyUpdates and EjecutarSQL
                 // reconnect without sending again). Here a timeout goes straight back to the caller
@@ -245,7 +245,7 @@ namespace KNmPaconBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException cex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetProviderNames();
@@ -270,7 +270,7 @@ namespace KNmPaconBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException cex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_GetParams(ProviderName, ref OwnerData);
@@ -298,7 +298,7 @@ namespace KNmPaconBD
             {
                 throw new COMException(ex.Message);
             }
-            catch (CommunicationException cex)
+            catch (CommunicationException)
             {
                 InicializaServer();
                 return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
