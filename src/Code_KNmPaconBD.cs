@@ -150,7 +150,7 @@ namespace KNmPaconBD
             object[] objArray;
             // The service contract takes object[]. A single non-array value is wrapped, so 5 is
             // sent as { 5 }.
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
                 objArray = (object[])Params;
             else
             {
@@ -527,9 +527,7 @@ namespace KNmPaconBD
             {
                 object[] _pDataIN = (object[])pDataIN;
 
-                var rvalue = com.GenerarRMT(_pDataIN);
-
-                return rvalue;
+                return com.GenerarRMT(_pDataIN);
             }
             catch (FaultException ex)
             {
