@@ -616,7 +616,7 @@ namespace KNmPaconBD
 
 
         /// <summary>
-        /// This method is not subscribed to any channel event in the code shown.
+        /// Nothing subscribes this method to a channel event.
         /// </summary>
         private void OnChannelFaulted(object sender, EventArgs e)
         {
